@@ -74,5 +74,19 @@ namespace MelleTor
         ,TokenElevationTypeFull
         ,TokenElevationTypeLimited
     };
+
+    internal enum TokenInformationClass
+    {
+        TokenElevationType = 18
+    };
+
+    /// <summary>
+    /// Result codes of cdsVbl.dll; every code other than success is a refusal, described by cdsVblGetErrMessage.
+    /// </summary>
+    public enum cdsVblErrCode
+    {
+        CDS_VBL_SUCCESS = 0,
+        AUTH_SUCCESS = 0
+    };
     #endregion
 }

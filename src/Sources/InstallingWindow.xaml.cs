@@ -16,6 +16,9 @@ using System.Threading;
 
 namespace MelleTor
 {
+    public delegate void onInstallationCompleted();
+    public delegate void onInstallationCancelled();
+
     /// <summary>
     /// Interaction logic for InstallingWindow.xaml
     /// </summary>
@@ -179,9 +182,9 @@ namespace MelleTor
                         GlobalVariables.bLibExeRunSuccess = Utilities.LaunchLibConfigExe(toolPath, exeArg);
                     }
 
-                    fenvavelVblErrCode ret_code = DownloadLicense();
+                    cdsVblErrCode ret_code = DownloadLicense();
 
-                    if (ret_code != fenvavelVblErrCode.SUCCESS)
+                    if (ret_code != cdsVblErrCode.CDS_VBL_SUCCESS)
                     {
                         if (GlobalVariables.bSilentInstallation)
                         {
@@ -199,12 +202,12 @@ namespace MelleTor
             }));
         }
 
-        private fenvavelVblErrCode DownloadLicense()
+        private cdsVblErrCode DownloadLicense()
         {
             Logger.WriteToLog("Downloading License file");
             ProgressLabel.Content = strInstallingDescHeader + "Downloading License file";
-            fenvavelVblErrCode ret_code = Utilities.DownloadLicense();
-            if (ret_code != fenvavelVblErrCode.SUCCESS)
+            cdsVblErrCode ret_code = Utilities.DownloadLicense();
+            if (ret_code != cdsVblErrCode.CDS_VBL_SUCCESS)
             {
                 ProgressLabel.Content = Utilities.GetErrorMessage(ret_code);
                 GlobalVariables.bLicenseFileDownloaded = false;

@@ -1178,6 +1178,15 @@ namespace MelleTor
                 Logger.WriteToLog("Error Launching Uninstallation Product dialog: " + ex.Message);
             }
         }
+        public static void HandleProxyIPCredentials()
+        {
+            WebRequest.DefaultWebProxy.Credentials = new NetworkCredential(GlobalVariables.strProxyUser, GlobalVariables.strProxyPass);
+            if (!GlobalVariables.SaveProxyCredentials)
+            {
+                CredentialManager.DeleteCredentials("MELLETORPROXY");
+            }
+        }
+
         public static bool IsInternetConnectionAvailable()
         {
             return NetworkInterface.GetIsNetworkAvailable();

@@ -79,5 +79,9 @@ namespace MelleTor
         public static string strLibFirstInstallLatestVersion = string.Empty;
         public static bool bLibExeRunSuccess = false;
         public static string strOrLibraryRunErrorMessage = string.Empty;
+        public static string strProxyUser = string.Empty;
+        public static string strProxyPass = string.Empty;
+        public static bool SaveProxyCredentials = false;
+        public static string strProxyTestUrl = "https://pages.vendor-portal.example/start/urls.txt";
     }
 }

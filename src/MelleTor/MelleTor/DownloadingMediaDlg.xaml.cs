@@ -106,7 +106,7 @@ namespace MelleTor
                     }
                     else
                     {
-                        TIMessageBox.Show("Unable to start the installation because the required files cannot be read from the server. Try again later. In case the problem persists, contact your local IT Support.", "PSpice for Fabrikam", UserControls.TIMessageBoxButton.OK, UserControls.TIMessageBoxImage.Error);
+                        TIMessageBox.Show("Unable to start the installation because the required files cannot be read from the server. Try again later. In case the problem persists, contact your local IT Support.", "PSpice for Fabrikam", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                     }
 
                     Environment.Exit(0);
@@ -126,7 +126,7 @@ namespace MelleTor
                     }
                     else
                     {
-                        if (TIMessageBox.Show(string.Format("The drive selected for installing {0} has less than the maximum of {1}GB space required to install the product. Do you want to continue?", "PSpice for Fabrikam", gigaBytes.ToString()), "PSpice for Fabrikam", UserControls.TIMessageBoxButton.YesNo, UserControls.TIMessageBoxImage.Question) != MessageBoxResult.Yes)
+                        if (TIMessageBox.Show(string.Format("The drive selected for installing {0} has less than the maximum of {1}GB space required to install the product. Do you want to continue?", "PSpice for Fabrikam", gigaBytes.ToString()), "PSpice for Fabrikam", TIMessageBoxButton.YesNo, TIMessageBoxImage.Question) != MessageBoxResult.Yes)
                         {
                             Environment.Exit(0);
                             Application.Current.Shutdown();
@@ -239,7 +239,7 @@ namespace MelleTor
         {
             if (DownloadManager.Instance.MediaDownloadController.IsAnyMediaGettingDownloaded || DownloadManager.Instance.MediaDownloadController.IsAnyMediaPaused)
             {
-                if (TIMessageBox.Show("Are you sure you want to cancel the PSpice for Fabrikam installer download?", "PSpice for Fabrikam", UserControls.TIMessageBoxButton.YesNo, UserControls.TIMessageBoxImage.Question) != MessageBoxResult.Yes)
+                if (TIMessageBox.Show("Are you sure you want to cancel the PSpice for Fabrikam installer download?", "PSpice for Fabrikam", TIMessageBoxButton.YesNo, TIMessageBoxImage.Question) != MessageBoxResult.Yes)
                 {
                     return;
                 }
