@@ -173,7 +173,7 @@ namespace MelleTor
                     bool bIsLibConfigRequired = Utilities.CheckIfLibInstallRequire();
                     if (bIsLibConfigRequired == true)
                     {
-                        Environment.SetEnvironmentVariable("FENVAVEL_HOME", GlobalVariables.HOME_DIR_PATH, EnvironmentVariableTarget.Process);
+                        Environment.SetEnvironmentVariable("CDS_HOME", GlobalVariables.HOME_DIR_PATH, EnvironmentVariableTarget.Process);
                         Logger.WriteToLog("Running Library Configuration Executable");
                         ProgressLabel.Content = strInstallingDescHeader + "Configuring Library";
                         System.Windows.Forms.Application.DoEvents();
@@ -304,11 +304,11 @@ namespace MelleTor
                         Logger.WriteToLog(Marshal.PtrToStringAuto(lParam) + " Error Code: " + 1099);
                         if (GlobalVariables.bSilentInstallation)
                         {
-                            Logger.WriteToLog("Silent Installation Error: " + string.Format("An error occurred and {0} needs to close.\nRefer to fenvavelPspiceTIlog.txt at {1} for error details.", "PSpice for Northwind", Path.GetDirectoryName(GlobalVariables.LOG_FILE_LOC)));
+                            Logger.WriteToLog("Silent Installation Error: " + string.Format("An error occurred and {0} needs to close.\nRefer to cdsPspiceTIlog.txt at {1} for error details.", "PSpice for Northwind", Path.GetDirectoryName(GlobalVariables.LOG_FILE_LOC)));
                         }
                         else
                         {
-                            TIMessageBox.Show(string.Format("An error occurred and {0} needs to close.\nRefer to fenvavelPspiceTIlog.txt at {1} for error details.", "PSpice for Northwind", Path.GetDirectoryName(GlobalVariables.LOG_FILE_LOC)), "PSpice for Northwind", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
+                            TIMessageBox.Show(string.Format("An error occurred and {0} needs to close.\nRefer to cdsPspiceTIlog.txt at {1} for error details.", "PSpice for Northwind", Path.GetDirectoryName(GlobalVariables.LOG_FILE_LOC)), "PSpice for Northwind", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                         }
                         Environment.Exit(1);
                         break;

@@ -13,7 +13,7 @@ namespace MelleTor
             try
             {
                 string logFileLocation = string.Empty;
-                logFileLocation = Path.Combine(Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Examplesoft\PspiceTIInstall\"), @"cdsPspiceTIlog.txt");
+                logFileLocation = Path.Combine(Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), @"cdsPspiceTIlog.txt");
 
 
                 // if directory does not exist then create it
