@@ -282,6 +282,8 @@ namespace MelleTor
             GlobalVariables.URL_FILE_DRIVE_PATH = System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), "TI_URLs.txt");
             GlobalVariables.INSTALLATION_HELP_URL = System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), "help.html");
             GlobalVariables.SYSTEM_REQUIREMENT_URL = System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), @"pcbsystemreqs.html");
+            ResourceExtractor.ExtractResourceToFile("MelleTor.Resources.help.html", GlobalVariables.INSTALLATION_HELP_URL);
+            ResourceExtractor.ExtractResourceToFile("MelleTor.Resources.pcbsystemreqs.html", GlobalVariables.SYSTEM_REQUIREMENT_URL);
             Utilities.SetDownloadingURLS();
             GlobalVariables.XML_FILE_PATH = System.IO.Path.Combine(GlobalVariables.DownloadServerPath, "setup/PSpiceForTIXML.xml");
             Logger.WriteToLog("Chws URL is: " + GlobalVariables.MelleTorChwsURL);

@@ -21,6 +21,19 @@ namespace MelleTor.Tests
             File.Delete(urlFile);
             Environment.SetEnvironmentVariable("Cad_PSpice_TI_Regr_Srvr", null);
             Environment.SetEnvironmentVariable("TI_PSpice_Chws_URL", null);
+            Environment.SetEnvironmentVariable("APPDATA", null);
+        }
+
+        [Fact]
+        public void Logger_WritesIntoTheFolderOfTheUrlAndHelpFiles()
+        {
+            string appData = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("APPDATA", appData);
+
+            Logger.WriteToLog("Initializing");
+
+            string log = Path.Combine(Path.Combine(appData, @"Cadence\PspiceTIInstall\"), "cdsPspiceTIlog.txt");
+            Assert.Contains("Initializing", File.ReadAllText(log));
         }
 
         [Fact]
