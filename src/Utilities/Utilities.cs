@@ -815,7 +815,7 @@ namespace MelleTor
                                                         "silentinstall-TI.ini");
                 if (!CheckIfUserHasWritePermissions(GetDirectoryFromFilePath(path)))
                 {
-                    path = Path.Combine(Environment.GetEnvironmentVariable("temp"), "cdsPspiceTIlog.txt");
+                    path = Path.Combine(Environment.GetEnvironmentVariable("temp"), "silentinstall-TI.ini");
                 }
 
                 if (File.Exists(path))
