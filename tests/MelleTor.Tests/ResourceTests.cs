@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace MelleTor.Tests
@@ -12,16 +11,17 @@ namespace MelleTor.Tests
             Assert.Contains(" @$https://", Utilities.GetFileContent("MelleTor.Resources.license.txt"));
         }
 
-        [Theory]
-        [InlineData("MelleTor.Resources.UninstallTI.reg", @"[-HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Uninstall\{A74FAFD7-6510-4067-95FD-1F90BEF78B8F}]")]
-        [InlineData("MelleTor.Resources.UninstallTI.reg", @"[-HKEY_CURRENT_USER\Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{A74FAFD7-6510-4067-95FD-1F90BEF78B8F}]")]
-        [InlineData("MelleTor.Resources.Email.reg", @"[-HKEY_CURRENT_USER\SOFTWARE\Cadence Design Systems, Inc.\PSpice for TI\Installer\Preferences]")]
-        public void RegFiles_RemoveTheProductKeys(string regFile, string removedKey)
+        [Fact]
+        public void RegFiles_RemoveTheProductKeys()
         {
-            string content = Utilities.GetFileContent(regFile);
+            string[] uninstallTI = Utilities.GetFileContent("MelleTor.Resources.UninstallTI.reg").Split("\r\n");
+            string[] email = Utilities.GetFileContent("MelleTor.Resources.Email.reg").Split("\r\n");
 
-            Assert.StartsWith("Windows Registry Editor Version 5.00", content);
-            Assert.Contains(removedKey, content.Split("\r\n"));
+            Assert.Equal("Windows Registry Editor Version 5.00", uninstallTI[0]);
+            Assert.Contains(@"[-HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Uninstall\{A74FAFD7-6510-4067-95FD-1F90BEF78B8F}]", uninstallTI);
+            Assert.Contains(@"[-HKEY_CURRENT_USER\Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{A74FAFD7-6510-4067-95FD-1F90BEF78B8F}]", uninstallTI);
+            Assert.Equal("Windows Registry Editor Version 5.00", email[0]);
+            Assert.Contains(@"[-HKEY_CURRENT_USER\SOFTWARE\Cadence Design Systems, Inc.\PSpice for TI\Installer\Preferences]", email);
         }
 
         [Fact]
