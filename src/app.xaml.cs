@@ -77,6 +77,10 @@ namespace MelleTor
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
             //// Check if the product needs to be installed or uninstalled
+            GlobalVariables.INSTALLATION_HELP_URL = System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), "help.html");
+            GlobalVariables.SYSTEM_REQUIREMENT_URL = System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), @"pcbsystemreqs.html");
+            ResourceExtractor.ExtractResourceToFile("MelleTor.Resources.help.html", GlobalVariables.INSTALLATION_HELP_URL);
+            ResourceExtractor.ExtractResourceToFile("MelleTor.Resources.pcbsystemreqs.html", GlobalVariables.SYSTEM_REQUIREMENT_URL);
             if (!e.Args.Contains("-removeonly", StringComparer.OrdinalIgnoreCase) && !e.Args.Contains("-remove", StringComparer.OrdinalIgnoreCase))
                 InitializeGlobalVariables();
             
@@ -280,10 +284,6 @@ namespace MelleTor
             Logger.WriteToLog("Initializing");
             //Initialize path related globals
             GlobalVariables.URL_FILE_DRIVE_PATH = System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), "TI_URLs.txt");
-            GlobalVariables.INSTALLATION_HELP_URL = System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), "help.html");
-            GlobalVariables.SYSTEM_REQUIREMENT_URL = System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), @"Cadence\PspiceTIInstall\"), @"pcbsystemreqs.html");
-            ResourceExtractor.ExtractResourceToFile("MelleTor.Resources.help.html", GlobalVariables.INSTALLATION_HELP_URL);
-            ResourceExtractor.ExtractResourceToFile("MelleTor.Resources.pcbsystemreqs.html", GlobalVariables.SYSTEM_REQUIREMENT_URL);
             Utilities.SetDownloadingURLS();
             GlobalVariables.XML_FILE_PATH = System.IO.Path.Combine(GlobalVariables.DownloadServerPath, "setup/PSpiceForTIXML.xml");
             Logger.WriteToLog("Chws URL is: " + GlobalVariables.MelleTorChwsURL);
