@@ -28,13 +28,13 @@ namespace MelleTor
                 if (string.IsNullOrEmpty(GlobalVariables.strProxyUser))
                 {
                     Logger.WriteToLog("Silent installation Error: Proxy Username is either null or empty");
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                     System.Windows.Application.Current.Shutdown();
                 }
                 if (string.IsNullOrEmpty(GlobalVariables.strProxyPass))
                 {
                     Logger.WriteToLog("Silent installation Error: Proxy password is either null or empty");
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                     System.Windows.Application.Current.Shutdown();
                 }
                 UserNameEntryBox.Text = GlobalVariables.strProxyUser;

@@ -159,7 +159,7 @@ namespace MelleTor
                     TIMessageBox.Show(ex.Message, "PSpice for Northwind", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                 }));
 
-                Environment.Exit(0);
+                Environment.Exit(1);
                 Application.Current.Shutdown();
             }
 

@@ -233,7 +233,7 @@ namespace MelleTor
                         TIMessageBox.Show("Cannot download files because of following error: \n" + ex.Message, "PSpice for TI", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                     }
                 });
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
             
         }

@@ -109,7 +109,7 @@ namespace MelleTor
                         TIMessageBox.Show("Unable to start the installation because the required files cannot be read from the server. Try again later. In case the problem persists, contact your local IT Support.", "PSpice for Fabrikam", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                     }
 
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                     Application.Current.Shutdown();
                 }
 
@@ -351,7 +351,7 @@ namespace MelleTor
             catch (Exception ex)
             {
                 Logger.WriteToLog("Exception occured while starting downloading.." + ex.Message.ToString());
-                Environment.Exit(0);
+                Environment.Exit(1);
                 Application.Current.Shutdown();
             }
         }

@@ -93,7 +93,7 @@ namespace MelleTor
                         Logger.WriteToLog("An error occurred while reading the xml. Application will exit now: " + ex.Message);
                         TIMessageBox.Show("Unable to start the installation because the required files cannot be read from the server. Try again later. In case the problem persists, contact your local IT Support.", "PSpice for Contoso", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                     }
-                    System.Environment.Exit(0);
+                    System.Environment.Exit(1);
                     System.Windows.Application.Current.Shutdown();
                 }
                 return objXml;

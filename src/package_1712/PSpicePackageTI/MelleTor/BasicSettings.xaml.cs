@@ -491,7 +491,7 @@ namespace MelleTor
                     TIMessageBox.Show("Unable to start the installation because the required files cannot be read from the server. Try again later. In case the problem persists, contact your local IT Support.", "PSpice for TI", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                 }
 
-                Environment.Exit(0);
+                Environment.Exit(1);
                 Application.Current.Shutdown();
             }
 
