@@ -157,18 +157,18 @@ namespace MelleTor
             if (displayNameAttribute == null)
             {
                 displayNameAttribute = mainXmlDoc.CreateAttribute("DisplayName");
-                displayNameAttribute.Value = displayName;
                 productNode.Attributes.Append(displayNameAttribute);
             }
+            displayNameAttribute.Value = displayName;
 
 
             XmlAttribute displayVersionAttribute = productNode.Attributes["DisplayVersion"];
             if (displayVersionAttribute == null)
             {
                 displayVersionAttribute = mainXmlDoc.CreateAttribute("DisplayVersion");
-                displayVersionAttribute.Value = displayVersion;
                 productNode.Attributes.Append(displayVersionAttribute);
             }
+            displayVersionAttribute.Value = displayVersion;
 
         }
 
