@@ -257,8 +257,8 @@ namespace MelleTor
                     //Out of memory abort
                     case 1001:
                         PreparingContentTimer.Stop();
-                        //Converting bytes to GB and showing it in Message Box
-                        double ConvertMemoryFromBytesToGB = (GlobalVariables.MediaSize / 1073741824.0) * 2.5;
+                        //Converting MB to GB and showing it in Message Box
+                        double ConvertMemoryFromBytesToGB = (GlobalVariables.MediaSize / 1024.0) * 2.5;
                         Logger.WriteToLog("Out of Memory abort message received from Installer: " + (double)(Int64)lParam);
                         if (GlobalVariables.bSilentInstallation)
                         {

@@ -1111,7 +1111,7 @@ namespace MelleTor
 
             GlobalVariables.bMediaFound = true;
             DirectoryInfo mediaDir = new DirectoryInfo(strSourceDirectory);
-            GlobalVariables.MediaSize = mediaDir.GetFiles().Sum(file => file.Length);
+            GlobalVariables.MediaSize = mediaDir.GetFiles().Sum(file => file.Length) / (1024.0 * 1024.0);
             return true;
         }
         public static bool CalculateMediaSize()

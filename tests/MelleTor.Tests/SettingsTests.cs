@@ -15,5 +15,20 @@ namespace MelleTor.Tests
 
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void CheckIfMediaExists_SetsTheMediaSizeInMBForTheSpaceCheck()
+        {
+            string media = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllBytes(Path.Combine(media, "data1.cab"), new byte[3 * 1024 * 1024]);
+            // The installer's path is the folder + "\installsetup.exe": on Linux, a file beside the folder.
+            File.WriteAllBytes(media + "\\installsetup.exe", new byte[0]);
+
+            Assert.True(Utilities.CheckIfMediaExists(media));
+            Assert.Equal(3.0, GlobalVariables.MediaSize);
+
+            File.Delete(media + "\\installsetup.exe");
+            Directory.Delete(media, true);
+        }
     }
 }
