@@ -153,26 +153,26 @@ namespace MelleTor
           
             if (count != 0)
             {
-                // Starts downloads - no more than allowed parallel downloads.
-                for (Int32 index = 0; index < threads.Count; index++)
+                lock (_lockObject)
                 {
-                    Thread thrd = (Thread)threads[index];
-                    // We look only for not started threads.
-                    if (thrd.ThreadState == System.Threading.ThreadState.Unstarted)
+                    // Starts downloads - no more than allowed parallel downloads.
+                    for (Int32 index = 0; index < threads.Count; index++)
                     {
-                        lock (_lockObject)
+                        Thread thrd = (Thread)threads[index];
+                        // We look only for not started threads.
+                        if (thrd.ThreadState == System.Threading.ThreadState.Unstarted)
                         {
                             thrd.Start();
                             _activeDownloadCount++;
                         }
-                    }
-                    // Max number of allowed parallel downloads reached
-                    if (_activeDownloadCount == NumberOfParallelDownloaders)
-                    {
-                        return;
-                    }
-                    i++;
+                        // Max number of allowed parallel downloads reached
+                        if (_activeDownloadCount == NumberOfParallelDownloaders)
+                        {
+                            return;
+                        }
+                        i++;
 
+                    }
                 }
             }
 
@@ -243,7 +243,7 @@ namespace MelleTor
         /// </summary>
         private void FileDownloadController_DownloadCanceled()
         {
-            lock (_lockObject1)
+            lock (_lockObject)
                 threads.Clear();
         }
         /// <summary>
@@ -252,17 +252,20 @@ namespace MelleTor
         /// <param name="thread">The thread.</param>
         private void OnStopAllDownloads(Thread thread, string errorMessage, HttpStatusCode errorStatusCode)
         {
-            lock (_lockObject1)
+            lock (_lockObject)
             {
                 _activeDownloadCount--;
                 var index = threads.IndexOf(thread);
                 if (index >= 0)
                 {
+                    // Threads are named after their downloader's url; completed threads leave the list, so the index does not find the downloader
+                    FileDownloader downloader = fileDownloaders.Find(eachDownloader => eachDownloader.URLANDCHECKSUM.FILEURL == thread.Name);
                     threads.Remove(thread);
-                    ThreadStart threadStart = new ThreadStart(fileDownloaders[index].StartDownload);
+                    ThreadStart threadStart = new ThreadStart(downloader.StartDownload);
                     thread = new Thread(threadStart);
+                    thread.Name = downloader.URLANDCHECKSUM.FILEURL;
                     threads.Insert(index, thread);
-                    fileDownloaders[index].IsExceptionOccured = false;
+                    downloader.IsExceptionOccured = false;
                     isExceptionOccured = true;
 
                     var delArray = ExceptionOccuredDelegate.GetInvocationList();
