@@ -101,15 +101,18 @@ namespace MelleTor
 
         void media_OnCancelMediaDownload(Media canceledMedia)
         {
-            //is pausedMedias contains then remove it
-            if (pausedMedias.Contains(canceledMedia))
+            lock (_lockObject)
             {
-                //Remove from paused collection
-                this.pausedMedias.Remove(canceledMedia);
-            }
-            else
-            {
-                this.mediasTobeDownloaded.Remove(canceledMedia);
+                //is pausedMedias contains then remove it
+                if (pausedMedias.Contains(canceledMedia))
+                {
+                    //Remove from paused collection
+                    this.pausedMedias.Remove(canceledMedia);
+                }
+                else
+                {
+                    this.mediasTobeDownloaded.Remove(canceledMedia);
+                }
             }
            
             //Start next media
@@ -144,7 +147,8 @@ namespace MelleTor
         {
             get
             {
-                return mediasTobeDownloaded.Where(media => media.isActive).Any();
+                lock (_lockObject)
+                    return mediasTobeDownloaded.Where(media => media.isActive).Any();
                   
             }
         }
@@ -207,9 +211,11 @@ namespace MelleTor
                 return;
 
             int iMediaCount = 0;
+            List<Media> medias;
             lock (_lockObject)
             {
                 iMediaCount = this.mediasTobeDownloaded.Count;
+                medias = this.mediasTobeDownloaded.ToList();
             }
 
             if (iMediaCount == 0)
@@ -221,9 +227,9 @@ namespace MelleTor
                 }
             }
 
-            for (int i = 0; i < this.mediasTobeDownloaded.Count; i++)
+            for (int i = 0; i < medias.Count; i++)
             {
-                Media eachMedia = this.mediasTobeDownloaded[i];
+                Media eachMedia = medias[i];
                 if (eachMedia.IsStarted == false)
                 {
                     eachMedia.OnDownloadStart();
