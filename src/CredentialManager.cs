@@ -72,6 +72,10 @@ namespace MelleTor
 
             bool written = CredWrite(ref credential, 0);
             var lastError = Marshal.GetLastWin32Error();
+            if (!written)
+            {
+                Logger.WriteToLog("Unable to save the credential " + key + ". Error code: " + lastError);
+            }
         }
 
         public static void ReadCredentials(string key, ref string Username, ref string Password)
