@@ -11,12 +11,12 @@ namespace MelleTor
         public const string UNEXPECTED_EXCEPTION = "An error occurred and {0} needs to close.\nRefer to "+LOG_FILE_NAME+" at {1} for error details.";
         public const string MESSAGEBOX_TITLE = "PSpice for TI";
         public const string INSTANCE_ALREADY_RUNNNING = "Another instance of this installation is in progress. Close or complete that instance, and then launch the installer.";
-        public const string LOG_FILE_NAME = "cdsPelleBexlog.txt";
+        public const string LOG_FILE_NAME = "cdsPspiceTIlog.txt";
 
         //
         // Path
         //
-        public const string LOCAL_REP_DEFAULT_PATH = "Cadence\\PelleBexInstall\\";
+        public const string LOCAL_REP_DEFAULT_PATH = "Cadence\\PspiceTIInstall\\";
 
         public const string WINDOW_TITLE = "PSpice for TI";
         public const string LICENSE_DLG_TITLE = "License Agreement";
@@ -26,7 +26,7 @@ namespace MelleTor
         //GUID for PSpice for TI
         public const string GUID_MELLETOR = "{A74FAFD7-6510-4067-95FD-1F90BEF78B8F}";
 
-        public const string DEFAULT_LOCATION_FOR_INSTALLATION = ":\\Cadence\\PelleBex";
+        public const string DEFAULT_LOCATION_FOR_INSTALLATION = ":\\Cadence\\PSpiceTI";
         public const string DEFAULT_LOCATION_FOR_HOME_DIR = ":\\cds_spb_home";
 
         public const string HOME_ENV_CHANGE_WARNING = "A working directory is already specified in your system." +
@@ -89,7 +89,7 @@ namespace MelleTor
         public const string MEDIA_TYPE_HOTFIX = "HOTFIX";
         public const string MEDIA_STATUS_END_OF_LIFE = "EOL";
 
-        public const string MELLETOR_TO_APPEND_TO_DOWNLOAD_LOCATION = "PelleBex";
+        public const string MELLETOR_TO_APPEND_TO_DOWNLOAD_LOCATION = "PSpiceTI";
         
         //
         // Installing
@@ -156,7 +156,7 @@ namespace MelleTor
         public const string REBOOT_MESSAGE = "The installation of {0} requires a reboot.  Verify the restart options and then click Finish.";
         public const string REBOOT_MESSAGE_UNINSTALLATION = "The uninstallation of {0} requires a reboot.  Verify the restart options and then click Finish.";
 
-        public const string LIB_PATH = "Cadence\\PelleBexInstall\\PelleBex";
+        public const string LIB_PATH = "Cadence\\PspiceTIInstall\\PSpiceTI";
         public const string LIB_DOWNLOAD_FAIL = "Library cannot be downloaded at this moment. Try again after some time.";
         public const string TI_EMAIL_KEY_WITH_YEAR = "SOFTWARE\\Cadence Design Systems, Inc.\\PSpice for TI 2020";
         public const string TI_EMAIL_KEY_PARENT = "SOFTWARE\\Cadence Design Systems, Inc.";
