@@ -77,11 +77,11 @@ namespace MelleTor
                 hyperLink.Style = hyperLinkStyle;
             }
 
-           hyperLink.RequestNavigate += Hyperlink_RequestNavigat;
+           hyperLink.RequestNavigate += Hyperlink_RequestNavigate;
            DownloadingDescText.Inlines.Add(hyperLink);
        }
 
-        void Hyperlink_RequestNavigat(object sender, RequestNavigateEventArgs e)
+        void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             try
             {
@@ -140,10 +140,10 @@ namespace MelleTor
             // Do 'request license' and Set UpdateModePath in case of UpdateMode or Manual Update mode
             if (GlobalVariables.bUpdateMode || GlobalVariables.bManualUpdateMode)
             {
-                cdsVblErrCode cDS_VBL_ErrorCode = Utilities.RequestLicense();
-                if (cDS_VBL_ErrorCode != cdsVblErrCode.CDS_VBL_SUCCESS)
+                cdsVblErrCode errorCode = Utilities.RequestLicense();
+                if (errorCode != cdsVblErrCode.CDS_VBL_SUCCESS)
                 {
-                    Logger.WriteToLog("error_code while requesting license in update mode: " + cDS_VBL_ErrorCode);
+                    Logger.WriteToLog("error_code while requesting license in update mode: " + errorCode);
                 }
 
                 Utilities.CreateSilentINIFile();

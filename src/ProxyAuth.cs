@@ -193,7 +193,7 @@ namespace MelleTor
 
         private void AuthenticateProxy()
         {
-            authWSatusStriplbl.Content = string.Empty;
+            authStatusStripLbl.Content = string.Empty;
             string strUsername = string.Empty;
             string strPassword = string.Empty;
             strUsername = UserNameEntryBox.Text;
@@ -208,7 +208,7 @@ namespace MelleTor
 
             if (false == ValidateProxyCredentials(GlobalVariables.strProxyTestUrl, strUsername, strPassword))
             {
-                authWSatusStriplbl.Content = strProxyErrMessage;
+                authStatusStripLbl.Content = strProxyErrMessage;
                 return;
             }
             

@@ -90,7 +90,7 @@ namespace MelleTor
 
         private void AuthenticateUser()
         {
-            authWSatusStriplbl.Content = string.Empty;
+            authStatusStripLbl.Content = string.Empty;
             string userPass = string.Empty;
             if (PasswordEntryBox.Visibility == System.Windows.Visibility.Visible)
             {
@@ -122,7 +122,7 @@ namespace MelleTor
                 }
                 else
                 {
-                    authWSatusStriplbl.Content = Utilities.GetErrorMessage(cdsVblResult);
+                    authStatusStripLbl.Content = Utilities.GetErrorMessage(cdsVblResult);
                     return;
                 }
             }
@@ -140,7 +140,7 @@ namespace MelleTor
                 }
                 else
                 {
-                    authWSatusStriplbl.Content = Utilities.GetErrorMessage(cdsVblResult);
+                    authStatusStripLbl.Content = Utilities.GetErrorMessage(cdsVblResult);
                     return;
                 }
             }

@@ -9,7 +9,7 @@ namespace MelleTor
     public class CustomTextBox : RichTextBox
     {
         #region Members  
-        public static readonly DependencyProperty TailoredTextProperty =
+        public static readonly DependencyProperty CustomTextProperty =
           DependencyProperty.Register("CustomText",
           typeof(String),
           typeof(CustomTextBox),
@@ -22,7 +22,7 @@ namespace MelleTor
         private static void CustomTextChangedCallback(DependencyObject obj,
                 DependencyPropertyChangedEventArgs e)
         { 
-            (obj as CustomTextBox).Document = GetTailoredDoc(e.NewValue as string);
+            (obj as CustomTextBox).Document = GetCustomDoc(e.NewValue as string);
         }
 
         private static bool CustomTextValidateCallback(Object value)
@@ -34,14 +34,14 @@ namespace MelleTor
 
         public string CustomText
         {
-            get { return (string)GetValue(TailoredTextProperty); }
+            get { return (string)GetValue(CustomTextProperty); }
             set
             {
-                SetValue(TailoredTextProperty, value);
+                SetValue(CustomTextProperty, value);
             }
         }
 
-        static FlowDocument GetTailoredDoc(string strLicText)
+        static FlowDocument GetCustomDoc(string strLicText)
         {
             // Create flow document  
             FlowDocument doc = new FlowDocument();

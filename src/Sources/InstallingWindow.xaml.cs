@@ -258,16 +258,16 @@ namespace MelleTor
                     case 1001:
                         PreparingContentTimer.Stop();
                         //Converting MB to GB and showing it in Message Box
-                        double ConvertMemoryFromBytesToGB = (GlobalVariables.MediaSize / 1024.0) * 2.5;
+                        double ConvertMemoryFromMBToGB = (GlobalVariables.MediaSize / 1024.0) * 2.5;
                         Logger.WriteToLog("Out of Memory abort message received from Installer: " + (double)(Int64)lParam);
                         if (GlobalVariables.bSilentInstallation)
                         {
-                            Logger.WriteToLog("Silence installation Error: " + string.Format("Aborting Installation as it requires {0} GB on installation drive.", ConvertMemoryFromBytesToGB));
+                            Logger.WriteToLog("Silence installation Error: " + string.Format("Aborting Installation as it requires {0} GB on installation drive.", ConvertMemoryFromMBToGB));
                         }
                         else
                         {
                             TIMessageBox.Show(string.Format("Aborting Installation as it requires {0} GB on installation drive.",
-                                ConvertMemoryFromBytesToGB), "PSpice for Northwind", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
+                                ConvertMemoryFromMBToGB), "PSpice for Northwind", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                         }
                         Environment.Exit(1);
                         break;

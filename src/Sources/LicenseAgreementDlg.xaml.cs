@@ -9,7 +9,7 @@ namespace MelleTor
 {
     public partial class LicenseAgreementDlg : Window
     {
-        private static string[] str = null;
+        private static string[] resourceNames = null;
 
         public LicenseAgreementDlg()
         {
@@ -24,7 +24,7 @@ namespace MelleTor
         private static string GetTextFileContent(string FileName)
         {
             string contents = string.Empty;
-            str = Assembly.GetExecutingAssembly().GetManifestResourceNames();
+            resourceNames = Assembly.GetExecutingAssembly().GetManifestResourceNames();
 
             try
             {

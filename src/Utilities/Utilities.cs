@@ -1223,8 +1223,8 @@ namespace MelleTor
                 p.WindowStyle = ProcessWindowStyle.Hidden;
 
                 Logger.WriteToLog("Extraction command: " + strUnzipExecutablePath + " " + arguments);
-                Process x = Process.Start(p);
-                x.WaitForExit();
+                Process unzipProcess = Process.Start(p);
+                unzipProcess.WaitForExit();
             }
             catch (Exception ex)
             {

@@ -240,9 +240,9 @@ namespace MelleTor
 
             diffXmlDoc.SelectSingleNode("//root").AppendChild(importNode);
 
-            string xPath1 = "//repository[@url='" + repositoryPath + "']/MEDIA";
+            string mediaXPath = "//repository[@url='" + repositoryPath + "']/MEDIA";
 
-            XmlNodeList extractedXmlItemNodes = tempXmlDoc.SelectNodes(xPath1);
+            XmlNodeList extractedXmlItemNodes = tempXmlDoc.SelectNodes(mediaXPath);
 
             foreach (XmlNode extractedXmlItemNode in extractedXmlItemNodes)
             {
@@ -252,7 +252,7 @@ namespace MelleTor
                 string product = extractedXmlItemNode.SelectSingleNode("descendant::PRODUCT").InnerText;
                 string type = extractedXmlItemNode.Attributes["TYPE"].Value;
                 string release_version = extractedXmlItemNode.SelectSingleNode("descendant::RELEASE_VERSION").InnerText;
-                string special_version = extractedXmlItemNode.SelectSingleNode("descendant::RELEASE_DATE").InnerText;
+                string release_date = extractedXmlItemNode.SelectSingleNode("descendant::RELEASE_DATE").InnerText;
 
                 string medaiTagXpath = "//repository[@url='" + repositoryPath + "']/MEDIA[@id='" + id + "'][@TYPE='" + type + "'][PRODUCT='" + product + "' and RELEASE_VERSION='" + release_version + "']";
 
@@ -310,7 +310,7 @@ namespace MelleTor
             }
 
 
-            XmlNodeList mainXmlItemNodes = mainXmlDoc.SelectNodes(xPath1);
+            XmlNodeList mainXmlItemNodes = mainXmlDoc.SelectNodes(mediaXPath);
 
             foreach (XmlNode mainXmlItemNode in mainXmlItemNodes)
             {
@@ -318,7 +318,7 @@ namespace MelleTor
                 string id = mainXmlItemNode.Attributes["id"].Value;
                 string type = mainXmlItemNode.Attributes["TYPE"].Value;
                 string release_version = mainXmlItemNode.SelectSingleNode("descendant::RELEASE_VERSION").InnerText;
-                string special_version = mainXmlItemNode.SelectSingleNode("descendant::RELEASE_DATE").InnerText;
+                string release_date = mainXmlItemNode.SelectSingleNode("descendant::RELEASE_DATE").InnerText;
 
                 string medaiTagXpath = "//repository[@url='" + repositoryPath + "']/MEDIA[@id='" + id + "'][@TYPE='" + type + "'][PRODUCT='" + product + "' and RELEASE_VERSION='" + release_version + "']";
 

@@ -45,9 +45,9 @@ namespace MelleTor
         private object _lockObject = new object();
 
         /// <summary>
-        /// Object used to provide thread synchronization (thread safety) 
+        /// Lets one download error at a time show its message and exit the application
         /// </summary>
-        private object _lockObject1 = new object();
+        private object _downloadErrorLock = new object();
         /// <summary>
         /// Media completion notification delegate reference
         /// </summary>
@@ -220,7 +220,7 @@ namespace MelleTor
         private void ClearThreadWithExceptionAndReduceActiveDownloadCount(Thread thread, Exception ex)
         {
             isExceptionOccured = true;
-            lock (_lockObject1)
+            lock (_downloadErrorLock)
             {
                 Application.Current.Dispatcher.Invoke((Action)delegate()
                 {

@@ -379,8 +379,8 @@ namespace MelleTor
                      else if (ex1.Status == WebExceptionStatus.ProtocolError)
                      {
                          isExceptionOccured = true;
-                         string errorMessage0 = "Download server threw ProtocolError exception for the url:\n" + GetUrlWithoutQuery(urlAndChecksum.FILEURL) + "\nVerify that the server is up and running.";
-                         Logger.WriteToLog(errorMessage0);
+                         string errorMessage = "Download server threw ProtocolError exception for the url:\n" + GetUrlWithoutQuery(urlAndChecksum.FILEURL) + "\nVerify that the server is up and running.";
+                         Logger.WriteToLog(errorMessage);
                          Logger.WriteToLog(ex1.Message);
                      }
                      else
