@@ -90,8 +90,8 @@ namespace MelleTor
             if (GlobalVariables.HOME_DIR_PATH == string.Empty)
             {
              Logger.WriteToLog("Reading CDS_HOME environment variable");
-            string homeVarCDS_HOME_esistingValue  = Environment.GetEnvironmentVariable("CDS_HOME");
-            if (string.IsNullOrEmpty(homeVarCDS_HOME_esistingValue))
+            string homeVarCDS_HOME_existingValue  = Environment.GetEnvironmentVariable("CDS_HOME");
+            if (string.IsNullOrEmpty(homeVarCDS_HOME_existingValue))
             {
                 Logger.WriteToLog("CDS_HOME is not present or is empty. Need to set CDS_HOME.");
                 GlobalVariables.bSetCDSHomeEnVar = true;
@@ -120,19 +120,19 @@ namespace MelleTor
             }
             else
             {
-                    Logger.WriteToLog("CDS_HOME is present and set to " + homeVarCDS_HOME_esistingValue + ". No need to set CDS_HOME");
+                    Logger.WriteToLog("CDS_HOME is present and set to " + homeVarCDS_HOME_existingValue + ". No need to set CDS_HOME");
                     GlobalVariables.bSetCDSHomeEnVar = false;
-                    GlobalVariables.HOME_DIR_PATH = homeVarCDS_HOME_esistingValue;
+                    GlobalVariables.HOME_DIR_PATH = homeVarCDS_HOME_existingValue;
 
                 //Trying not to set CDS_HOME. Check if it's a valid path and user has write permissions
                     string invalidCDS_HOME_message = string.Empty;
-                    if (!System.IO.Directory.Exists(homeVarCDS_HOME_esistingValue))
+                    if (!System.IO.Directory.Exists(homeVarCDS_HOME_existingValue))
                     {
                         invalidCDS_HOME_message = "CDS_HOME environment variable is set to an invalid location.";
                     }
                     else
                     {
-                        if (!Utilities.CheckIfUserHasWritePermissions(homeVarCDS_HOME_esistingValue))
+                        if (!Utilities.CheckIfUserHasWritePermissions(homeVarCDS_HOME_existingValue))
                         {
                             invalidCDS_HOME_message = "User does not have write permissions in the location specified in CDS_HOME environment variable.";
                         }
@@ -145,7 +145,7 @@ namespace MelleTor
                             if ((System.IO.Directory.Exists(defaultHomeDir)) && (!Utilities.CheckIfUserHasWritePermissions(defaultHomeDir)))
                             {
                                 Logger.WriteToLog("Default home directory exists on the machine but user does not have write permissions. Install will abort.");
-                                if (Utilities.NormalizePath(homeVarCDS_HOME_esistingValue) == Utilities.NormalizePath(defaultHomeDir))
+                                if (Utilities.NormalizePath(homeVarCDS_HOME_existingValue) == Utilities.NormalizePath(defaultHomeDir))
                                 {
                                     invalidCDS_HOME_message = invalidCDS_HOME_message + Environment.NewLine + "Installation will now abort.";
                                 }
@@ -315,16 +315,16 @@ namespace MelleTor
             if ( InstallationDirPath.Text.Length == 0)
             {
                 BasicSettingNextBtn.IsEnabled = false;
-                BasicSettingBacktBtn.IsEnabled = false;
+                BasicSettingBackBtn.IsEnabled = false;
             }
             else
             {
                 BasicSettingNextBtn.IsEnabled = true;
-                BasicSettingBacktBtn.IsEnabled = true;
+                BasicSettingBackBtn.IsEnabled = true;
             }
         }
 
-        private void BasicSettingBacktBtnClickCB(object sender, RoutedEventArgs e)
+        private void BasicSettingBackBtnClickCB(object sender, RoutedEventArgs e)
         {
             SaveGlobalData();
             Utilities.LaunchLicenseAgreementDlg();

@@ -27,12 +27,12 @@ namespace MelleTor
         /// <summary>
         /// This function returns the list of family names from Repository 
         /// </summary>
-        public static List<string> GetFamilyNames(XmlDocument xmLDocument, string RepositoryName)
+        public static List<string> GetFamilyNames(XmlDocument xmlDocument, string RepositoryName)
         {
             List<string> FamilyNames = new List<string>();
 
             //Select release nodes of the given repository
-            XmlNodeList releaseNodes = xmLDocument.SelectNodes("//repository[@url='" + RepositoryName + "']//release");
+            XmlNodeList releaseNodes = xmlDocument.SelectNodes("//repository[@url='" + RepositoryName + "']//release");
 
             foreach (XmlNode releaseNode in releaseNodes)
             {
@@ -55,9 +55,9 @@ namespace MelleTor
             {
                 serverNodes = xmlDoc.SelectNodes("//repository[@url='" + RepositoryName + "']//release[@family='" + familyName + "']//package//server");
                 
-                foreach (XmlNode pacakgeNode in serverNodes)
+                foreach (XmlNode packageNode in serverNodes)
                 {
-                    packageNodes.Add(pacakgeNode);
+                    packageNodes.Add(packageNode);
                 }
             }
 
@@ -144,12 +144,12 @@ namespace MelleTor
             }
 
 
-            XmlAttribute productNameAtrribute = productNode.Attributes["name"];
-            if (productNameAtrribute == null)
+            XmlAttribute productNameAttribute = productNode.Attributes["name"];
+            if (productNameAttribute == null)
             {
-                productNameAtrribute = mainXmlDoc.CreateAttribute("name");
-                productNameAtrribute.Value = productName;
-                productNode.Attributes.Append(productNameAtrribute);
+                productNameAttribute = mainXmlDoc.CreateAttribute("name");
+                productNameAttribute.Value = productName;
+                productNode.Attributes.Append(productNameAttribute);
             }
 
 
@@ -254,9 +254,9 @@ namespace MelleTor
                 string release_version = extractedXmlItemNode.SelectSingleNode("descendant::RELEASE_VERSION").InnerText;
                 string release_date = extractedXmlItemNode.SelectSingleNode("descendant::RELEASE_DATE").InnerText;
 
-                string medaiTagXpath = "//repository[@url='" + repositoryPath + "']/MEDIA[@id='" + id + "'][@TYPE='" + type + "'][PRODUCT='" + product + "' and RELEASE_VERSION='" + release_version + "']";
+                string mediaTagXpath = "//repository[@url='" + repositoryPath + "']/MEDIA[@id='" + id + "'][@TYPE='" + type + "'][PRODUCT='" + product + "' and RELEASE_VERSION='" + release_version + "']";
 
-                XmlNode mediaItemNode = mainXmlDoc.SelectSingleNode(medaiTagXpath);
+                XmlNode mediaItemNode = mainXmlDoc.SelectSingleNode(mediaTagXpath);
 
                 if (mediaItemNode == null)
                 {
@@ -320,9 +320,9 @@ namespace MelleTor
                 string release_version = mainXmlItemNode.SelectSingleNode("descendant::RELEASE_VERSION").InnerText;
                 string release_date = mainXmlItemNode.SelectSingleNode("descendant::RELEASE_DATE").InnerText;
 
-                string medaiTagXpath = "//repository[@url='" + repositoryPath + "']/MEDIA[@id='" + id + "'][@TYPE='" + type + "'][PRODUCT='" + product + "' and RELEASE_VERSION='" + release_version + "']";
+                string mediaTagXpath = "//repository[@url='" + repositoryPath + "']/MEDIA[@id='" + id + "'][@TYPE='" + type + "'][PRODUCT='" + product + "' and RELEASE_VERSION='" + release_version + "']";
 
-                XmlNode tempMediaItemNode = tempXmlDoc.SelectSingleNode(medaiTagXpath);
+                XmlNode tempMediaItemNode = tempXmlDoc.SelectSingleNode(mediaTagXpath);
 
                 if (tempMediaItemNode == null)
                 {
@@ -341,14 +341,14 @@ namespace MelleTor
         /// <summary>
         /// This function returns the latest Hotfix version of the product found on the server
         /// </summary>
-        public static string GetUpdateVersionOnServer(XmlDocument relXmlDocAtSever, string strProductGuid)
+        public static string GetUpdateVersionOnServer(XmlDocument relXmlDocAtServer, string strProductGuid)
         {
             string strUpdatedVersion = string.Empty;
 
             string strxPath = "//MEDIA[@TYPE='HOTFIX'][GUID='" + strProductGuid + "']/RELEASE_VERSION";
 
             //Get the HOTFIX Node containing this Product's GUID
-            XmlNode updateVersionNode = relXmlDocAtSever.SelectSingleNode(strxPath);
+            XmlNode updateVersionNode = relXmlDocAtServer.SelectSingleNode(strxPath);
 
             if (updateVersionNode != null)
             {
@@ -360,7 +360,7 @@ namespace MelleTor
         }
 
 
-        public static void GetProductNameAandVersionFromGuid(XmlDocument xmlDoc, string guid, ref string productName, ref string version)
+        public static void GetProductNameAndVersionFromGuid(XmlDocument xmlDoc, string guid, ref string productName, ref string version)
         {
             string strxPath = "//MEDIA[@TYPE='BASE'][GUID='" + guid + "']";
             XmlNode baseMediaNode = xmlDoc.SelectSingleNode(strxPath);

@@ -219,7 +219,7 @@ namespace MelleTor
         #endregion
 
         #region Event Handlers
-        private void progressAninOff(ProgressBar progressBar, Visibility visibility)
+        private void progressAnimOnOff(ProgressBar progressBar, Visibility visibility)
         {
 
             // Get the animation grid from the ProgressBar's template.

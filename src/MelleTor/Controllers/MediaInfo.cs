@@ -88,9 +88,9 @@ namespace MelleTor
             this.mediaStartTime = DateTime.Now;
             this.bInstallAfterDownload = bArgInstallAfterDownload;
             this.fileurlsAndChecksums = new List<FileUrlAndChecksum>();
-            foreach (FileUrlAndChecksum eachFileUrlAndChecksm in  UrlsAndChecksums)
+            foreach (FileUrlAndChecksum eachFileUrlAndChecksum in  UrlsAndChecksums)
             {
-            	 this.fileurlsAndChecksums.Add(eachFileUrlAndChecksm);
+            	 this.fileurlsAndChecksums.Add(eachFileUrlAndChecksum);
             }
            
         }

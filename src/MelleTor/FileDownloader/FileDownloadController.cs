@@ -59,7 +59,7 @@ namespace MelleTor
         /// <summary>
         /// Media completion notification with exceptions delegate reference
         /// </summary>
-        private DelMediaDownloadCompletedWithExceptions MediaDownloadCompletedWtihExceptionsDelegate;
+        private DelMediaDownloadCompletedWithExceptions MediaDownloadCompletedWithExceptionsDelegate;
 
         /// <summary>
         /// Media completion notification delegate event
@@ -104,12 +104,12 @@ namespace MelleTor
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                MediaDownloadCompletedWtihExceptionsDelegate = (DelMediaDownloadCompletedWithExceptions)Delegate.Combine(MediaDownloadCompletedWtihExceptionsDelegate, value);
+                MediaDownloadCompletedWithExceptionsDelegate = (DelMediaDownloadCompletedWithExceptions)Delegate.Combine(MediaDownloadCompletedWithExceptionsDelegate, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                MediaDownloadCompletedWtihExceptionsDelegate = (DelMediaDownloadCompletedWithExceptions)Delegate.Remove(MediaDownloadCompletedWtihExceptionsDelegate, value);
+                MediaDownloadCompletedWithExceptionsDelegate = (DelMediaDownloadCompletedWithExceptions)Delegate.Remove(MediaDownloadCompletedWithExceptionsDelegate, value);
             }
         }
 
@@ -145,9 +145,9 @@ namespace MelleTor
             {
                 MediaDownloadCompleteDelegate(media, media.MEDIAPATH);
             }
-            if (count == 0 && MediaDownloadCompletedWtihExceptionsDelegate != null && isExceptionOccured)
+            if (count == 0 && MediaDownloadCompletedWithExceptionsDelegate != null && isExceptionOccured)
             {
-                MediaDownloadCompletedWtihExceptionsDelegate(media);
+                MediaDownloadCompletedWithExceptionsDelegate(media);
                 return;
             }
           
@@ -300,7 +300,7 @@ namespace MelleTor
             RemoveFromInternalPool(DownloadCompletedThread);
             if (threads.Count == 0 && isExceptionOccured)
             {
-                MediaDownloadCompletedWtihExceptionsDelegate(media);
+                MediaDownloadCompletedWithExceptionsDelegate(media);
                 return;
             }
             // Try to start next set of download.

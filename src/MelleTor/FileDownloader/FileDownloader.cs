@@ -550,8 +550,8 @@ namespace MelleTor
         /// <summary>
         /// Medias the cancel media download.
         /// </summary>
-        /// <param name="canceldMedia">The canceld media.</param>
-        public void Media_OnCancelMediaDownload(Media canceldMedia)
+        /// <param name="canceledMedia">The canceled media.</param>
+        public void Media_OnCancelMediaDownload(Media canceledMedia)
         {
             if (!isCanceled)
             {
