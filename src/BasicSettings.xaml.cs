@@ -496,7 +496,7 @@ namespace MelleTor
             }
 
             if (!Utilities.CheckIfDriveHasEnoughSpace()) {
-                double fMaxDiskSpace = Convert.ToDouble(GlobalVariables.MediaSize) / (1024 * 1024 * 1024) * 4 * 1024 * 1024;
+                double fMaxDiskSpace = GlobalVariables.MediaSize / (1024 * 1024 * 1024) * 4 * 1024 * 1024;
                 fMaxDiskSpace = Math.Round( fMaxDiskSpace, 2 );
                 
                 if ( GlobalVariables.bSilentInstallation == true )

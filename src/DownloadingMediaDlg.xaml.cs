@@ -350,7 +350,7 @@ namespace MelleTor
             }
             catch (Exception ex)
             {
-                Logger.WriteToLog("Exception occured while starting downloading.." + ex.Message.ToString());
+                Logger.WriteToLog("Exception occured while starting downloading.." + ex.Message);
                 Environment.Exit(1);
                 Application.Current.Shutdown();
             }

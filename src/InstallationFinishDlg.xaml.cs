@@ -232,7 +232,7 @@ namespace MelleTor
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteToLog("PSpice for TI cannot be launched. Some of the required files might be unreadable or missing. Try installing once again.: " + ex.Message.ToString());
+                    Logger.WriteToLog("PSpice for TI cannot be launched. Some of the required files might be unreadable or missing. Try installing once again.: " + ex.Message);
                     TIMessageBox.Show("PSpice for TI cannot be launched. Some of the required files might be unreadable or missing. Try installing once again.", "PSpice for TI", TIMessageBoxButton.OK, TIMessageBoxImage.Error);
                 }
             }

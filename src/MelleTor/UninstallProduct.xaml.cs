@@ -55,7 +55,7 @@ namespace MelleTor
             PreparingTextContentTimer.Interval = new TimeSpan(0, 0, GlobalVariables.PreparingContentTimer);
             PreparingTextContentTimer.Start();
 
-            Product_Graphics.Source = (ImageSource)GlobalVariables.productGraphics[GlobalVariables.ProductGraphicsIndex++];
+            Product_Graphics.Source = GlobalVariables.productGraphics[GlobalVariables.ProductGraphicsIndex++];
 
 
             SetProductTextAndURL();
@@ -117,7 +117,7 @@ namespace MelleTor
                 GlobalVariables.ProductTextIndex = 0;
             }
             
-            Product_Graphics.Source = (ImageSource)GlobalVariables.productGraphics[GlobalVariables.ProductGraphicsIndex++];
+            Product_Graphics.Source = GlobalVariables.productGraphics[GlobalVariables.ProductGraphicsIndex++];
             SetProductTextAndURL();
         }
 
@@ -234,7 +234,7 @@ namespace MelleTor
         public void StartUninstallationProcess()
         {
             HwndSource hwndSource;
-            hwndSource = (HwndSource)HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
+            hwndSource = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
             hwndSource.AddHook(new HwndSourceHook(WndProc));
             Thread t = new Thread(new ThreadStart(StartUnInstallation));
             t.Start();

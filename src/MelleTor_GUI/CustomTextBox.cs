@@ -27,7 +27,7 @@ namespace MelleTor
 
         private static bool CustomTextValidateCallback(Object value)
         {
-            return value == null ? false : true;
+            return value != null;
         }
 
         #endregion CallBack functions
@@ -52,9 +52,7 @@ namespace MelleTor
             p.Margin = new Thickness(0);
 
             //continue appending the text with existing text   
-            string str = strLicText;
-
-            var words = str.Split(' ').ToList();
+            var words = strLicText.Split(' ').ToList();
             foreach (string word in words)
             {
                 if (word.StartsWith("@$"))

@@ -57,7 +57,7 @@ namespace MelleTor
             productGraphicsTimer.Start();
 
             //Initially First Product Image
-            Product_Graphics.Source = (ImageSource)GlobalVariables.productGraphics[GlobalVariables.ProductGraphicsIndex++];
+            Product_Graphics.Source = GlobalVariables.productGraphics[GlobalVariables.ProductGraphicsIndex++];
             SetProductTextAndURL();
 
             InstallationCompleteEvnt += new onInstallationCompleted(InstallationComplete);
@@ -145,7 +145,7 @@ namespace MelleTor
             try
             {
                 TIInstallationProcess = System.Diagnostics.Process.Start(procInfoStart);
-                Logger.WriteToLog("Allegro Installation Start pid: " + TIInstallationProcess.Id.ToString());
+                Logger.WriteToLog("Allegro Installation Start pid: " + TIInstallationProcess.Id);
             }
             catch (System.Exception ex)
             {
@@ -334,7 +334,7 @@ namespace MelleTor
         {
             try
             {
-                double ProgressComponentsInstalled = (GlobalVariables.NumberOfComponentsInstalled / (double)GlobalVariables.NumberOfComponentsToBeInstalled) * 100;
+                double ProgressComponentsInstalled = (GlobalVariables.NumberOfComponentsInstalled / GlobalVariables.NumberOfComponentsToBeInstalled) * 100;
                 pbStatus.Value = ProgressComponentsInstalled;
             }
             catch (Exception ex)
@@ -391,7 +391,7 @@ namespace MelleTor
                 GlobalVariables.ProductTextIndex = 0;
             }
 
-            Product_Graphics.Source = (ImageSource)GlobalVariables.productGraphics[GlobalVariables.ProductGraphicsIndex++];
+            Product_Graphics.Source = GlobalVariables.productGraphics[GlobalVariables.ProductGraphicsIndex++];
             SetProductTextAndURL();
         }
 

@@ -358,7 +358,6 @@ namespace MelleTor
 
         public static bool CheckForRebootPendingStatus()
         {
-            bool bIsReboot;
             var regValues = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Session Manager", "PendingFileRenameOperations", String.Empty) as string[];
             if (regValues != null)
             {
@@ -368,8 +367,7 @@ namespace MelleTor
                     {
                         if (entry.Contains(GlobalVariables.TARGET_DIR_PATH))
                         {
-                            bIsReboot = true;
-                            return bIsReboot;
+                            return true;
                         }
                     }
                 }
@@ -747,17 +745,13 @@ namespace MelleTor
 
         public static string GetDefaultInstallationDirectory()
         {
-            string installationDirectory = string.Empty;
             string strSystemRoot = Environment.GetEnvironmentVariable("SystemRoot");
-            installationDirectory = strSystemRoot[0] + ":\\Cadence\\PSpiceTI";
-            return installationDirectory;
+            return strSystemRoot[0] + ":\\Cadence\\PSpiceTI";
         }
         public static string GetDefaultHomeDirectory()
         {
-            string installationDirectory = string.Empty;
             string strSystemRoot = Environment.GetEnvironmentVariable("SystemRoot");
-            installationDirectory = strSystemRoot[0] + ":\\cds_spb_home";
-            return installationDirectory;
+            return strSystemRoot[0] + ":\\cds_spb_home";
         }
 
         public static bool CheckIfDriveHasEnoughSpace()
@@ -1069,7 +1063,6 @@ namespace MelleTor
         public static string GetFileContent(string strFileName)
         {
             string strContent = string.Empty;
-            var resources = Assembly.GetExecutingAssembly().GetManifestResourceNames();
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(strFileName))
             {
                 using (StreamReader reader = new StreamReader(stream))

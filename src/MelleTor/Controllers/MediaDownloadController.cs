@@ -44,8 +44,7 @@ namespace MelleTor
         {
             get
             {
-                bool sAnyMediaPaused=pausedMedias.Count > 0 ? true : false;
-                return sAnyMediaPaused;
+                return pausedMedias.Count > 0;
             }
         }
         #endregion

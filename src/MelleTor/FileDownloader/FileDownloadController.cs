@@ -134,7 +134,6 @@ namespace MelleTor
         /// </summary>
         public void StartDownload()
         {            
-            int i = 0;
             int count = 0;
            
             lock (_lockObject)
@@ -158,7 +157,7 @@ namespace MelleTor
                     // Starts downloads - no more than allowed parallel downloads.
                     for (Int32 index = 0; index < threads.Count; index++)
                     {
-                        Thread thrd = (Thread)threads[index];
+                        Thread thrd = threads[index];
                         // We look only for not started threads.
                         if (thrd.ThreadState == System.Threading.ThreadState.Unstarted)
                         {
@@ -170,7 +169,6 @@ namespace MelleTor
                         {
                             return;
                         }
-                        i++;
 
                     }
                 }
@@ -271,8 +269,7 @@ namespace MelleTor
                     var delArray = ExceptionOccuredDelegate.GetInvocationList();
                     foreach (var @delegate in delArray)
                     {
-                        var temp = (ExceptionOccured)@delegate;
-                        temp.BeginInvoke(notStartedOrInterruptedDownloads, errorMessage, errorStatusCode, null, null);
+                        ((ExceptionOccured)@delegate).BeginInvoke(notStartedOrInterruptedDownloads, errorMessage, errorStatusCode, null, null);
                     }
                 }
             }

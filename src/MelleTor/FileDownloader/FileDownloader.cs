@@ -355,7 +355,7 @@ namespace MelleTor
                      finally
                      {
                          if (Response != null)
-                             ((IDisposable)Response).Dispose();
+                             Response.Dispose();
                      }
                  }
                  catch (WebException ex1)
