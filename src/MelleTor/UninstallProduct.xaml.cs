@@ -245,7 +245,7 @@ namespace MelleTor
             if (msg == 1024)
             {
                 int param = (int)wParam;
-                if (param == 1000)
+                if (param == INSTALLER_MSG.MSG_COMPONENT_COUNT)
                 {
                     GlobalVariables.NumberOfFeaturesToBeUninstalled = (long)lParam;
                     Logger.WriteToLog("NumberOfComponentsToBeInstalled = " + (long)lParam);
@@ -263,7 +263,7 @@ namespace MelleTor
             {
                 switch (wParam.ToInt32())
                 {
-                    case 1001:
+                    case INSTALLER_MSG.MSG_COMPONENT_INSTALLED:
                         PreparingTextContentTimer.Stop();
                         GlobalVariables.NumberOfFeaturesUninstalled++;                        
                         UninstallProgressLabel.Content = strUnInstallingDescHeader + Marshal.PtrToStringAuto(lParam);
@@ -298,7 +298,7 @@ namespace MelleTor
                         Logger.WriteToLog("Message 1113: " + UninstallProgressLabel.Content.ToString());
                         break;
 
-                    case 1201:
+                    case INSTALLER_MSG.MSG_REBOOT_REQUIRED:
                         GlobalVariables.bRebootMsgRequired = true;
                         break;
                 }

@@ -233,7 +233,7 @@ namespace MelleTor
                 switch (nmsgWParam)
                 {
                     //Received number of components to be installed
-                    case 1000:
+                    case INSTALLER_MSG.MSG_COMPONENT_COUNT:
                         GlobalVariables.NumberOfComponentsToBeInstalled = (Int64) lParam;
                         Logger.WriteToLog("NumberOfComponentsToBeInstalled = " + GlobalVariables.NumberOfComponentsToBeInstalled);
 
@@ -255,7 +255,7 @@ namespace MelleTor
                             CloseButton.IsEnabled = true;
                         break;
                     //Out of memory abort
-                    case 1001:
+                    case INSTALLER_MSG.MSG_OUT_OF_SPACE:
                         PreparingContentTimer.Stop();
                         //Converting MB to GB and showing it in Message Box
                         double ConvertMemoryFromMBToGB = (GlobalVariables.MediaSize / 1024.0) * 2.5;
@@ -280,7 +280,7 @@ namespace MelleTor
                 switch (nmsgWParam)
                 {
                     //Processing files
-                    case 1001:
+                    case INSTALLER_MSG.MSG_COMPONENT_INSTALLED:
                         PreparingContentTimer.Stop();
                         GlobalVariables.NumberOfComponentsInstalled = GlobalVariables.NumberOfComponentsInstalled + 1;
                         ProgressLabel.Content = strInstallingDescHeader + Marshal.PtrToStringAuto(lParam);
@@ -291,7 +291,7 @@ namespace MelleTor
                         Logger.WriteToLog(ProgressLabel.Content.ToString());
                         break;
                     //Feature transfer complete
-                    case 1005:
+                    case INSTALLER_MSG.MSG_FEATURE_TRANSFER_COMPLETE:
                         CloseButton.IsEnabled = false;
                         if (GlobalVariables.bCancelMessageBoxActive)
                         {
@@ -300,8 +300,8 @@ namespace MelleTor
                         Logger.WriteToLog("Feature transfer complete..disabling close button");
                         break;
                     //Installer error
-                    case 1099:
-                        Logger.WriteToLog(Marshal.PtrToStringAuto(lParam) + " Error Code: " + 1099);
+                    case INSTALLER_MSG.MSG_UNEXPECTED_INSTALLATION_ERROR:
+                        Logger.WriteToLog(Marshal.PtrToStringAuto(lParam) + " Error Code: " + INSTALLER_MSG.MSG_UNEXPECTED_INSTALLATION_ERROR);
                         if (GlobalVariables.bSilentInstallation)
                         {
                             Logger.WriteToLog("Silent Installation Error: " + string.Format("An error occurred and {0} needs to close.\nRefer to cdsPspiceTIlog.txt at {1} for error details.", "PSpice for Northwind", Path.GetDirectoryName(GlobalVariables.LOG_FILE_LOC)));
@@ -312,7 +312,7 @@ namespace MelleTor
                         }
                         Environment.Exit(1);
                         break;
-                    case 1201:
+                    case INSTALLER_MSG.MSG_REBOOT_REQUIRED:
                         Logger.WriteToLog("Reboot message received.");
                         GlobalVariables.bRebootMsgRequired = true;
                         break;
